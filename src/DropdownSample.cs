@@ -1,0 +1,24 @@
+using TMPro;
+using UnityEngine;
+
+public class DropdownSample : MonoBehaviour
+{
+    [SerializeField] private TextMeshProUGUI text;
+
+    [SerializeField] private TMP_Dropdown dropdownWithoutPlaceholder;
+    [SerializeField] private TMP_Dropdown dropdownWithPlaceholder;
+
+    public void OnButtonClick()
+    {
+        if (dropdownWithPlaceholder.value > -1)
+        {
+            text.text = "Selected values:\n" +
+                dropdownWithoutPlaceholder.value + " - " +
+                dropdownWithPlaceholder.value;
+        }
+        else
+        {
+            text.text = "Error: Please make a selection";
+        }
+    }
+}

@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.NetworkInformation;
+using TMPro;
+using UnityEngine;
+using FishNet.Object;
+using FishNet.Managing;
+using FishNet.Connection;
+using FishNet.Transporting;
+using FishNet.Component;
+using FishNet.Component.ColliderRollback;
+using UnityEngine.UIElements;
+using UnityEngine.SceneManagement;
+using Unity.VisualScripting;
+
+public class Tile : NetworkBehaviour
+{
+    [SerializeField] public string name = "nuffin";
+
+    private Dictionary<string, Tile> adjacents; //current tiles incomming adjecences
+
+    [SerializeField] public GameObject _highlight;
+    private bool canHighlight=true;
+
+    [SerializeField] public List<Sprite> sprites;
+    public GameObject occupied;
+    [SerializeField] public GameObject gamePiece_w;
+    [SerializeField] public GameObject gamePiece_b;
+
+    private bool clicked =false;
+
+    readonly Dictionary<string, string> FaceFlip = new Dictionary<string, string>
+    {
+        { "NR", "SL" },
+        { "R", "L" },
+        { "SR", "NL" },
+        { "SL", "NR" },
+        { "L", "R" },
+        { "NL", "SR" },
+    };
+
+    public override void Awake()
+
+    { base.Awake();
+    adjacents = new Dictionary<string, Tile>();
+    }
+    private bool IsTurn()
+    {
+        if (GameManager.IsMyTurn(MainMenuManager.GetLobbyCount()))
+        {
+            return true;
+        }
+
+        return false;
+    }
+
+    public void SetAdjacency(string dir, Tile tile, bool doubleSided)
+    {
+        ServerAdj(dir, tile, doubleSided);
+    }
+
+    private void ServerAdj(string dir, Tile tile, bool doubled)
+
+    { 
+        ObserverAdj(dir, tile, doubled);
+    }
+
+    [ObserversRpc] //this is what each of the clientside stuff does
+    private void ObserverAdj(string dir, Tile tile, bool doubleSided)
+    {
+        adjacents.Add(dir, tile);
+        if (doubleSided)
+        {
+            string oppDir = FaceFlip[dir];
+            tile.SetAdjacency(oppDir, this, false);
+        }
+    }
+    void OnMouseDown() {
+      
+        if(!IsTurn()){
+            return;
+        }
+        GameManager.TileAction(this);
+    }
+       
+        public void  SpawnAPeice(){
+        
+            Vector3 newPos = PiecePosition();
+            SpawnRPC(gamePiece_w, newPos);
+        }
+
+        private Vector3 PiecePosition()
+        {
+            return new Vector3(1.0F, 1.0F, 0.25F) + transform.position;
+        }
+
+         [ServerRpc(RequireOwnership=false)]
+        private void SpawnRPC(GameObject myOB, Vector3 myV, NetworkConnection conn = null)
+    {   //called from clients manges from server
+        Debug.Log($"COnnection: {conn.ClientId}");
+        // the piece and its place on this tile are taken from the server's own copy of the tile
+        GameObject spawObject = Instantiate(gamePiece_w, PiecePosition(), Quaternion.identity);
+        spawObject.name="Pawn 1"+Time.timeAsDouble.ToString();
+        spawObject.GetComponent<GamePiece>().RandomizeMovement(1f,10f);
+
+        occupied = spawObject;
+        ServerManager.Spawn(spawObject); //tell clients ive spawned
+        ClickObserve(spawObject);
+    
+    }
+
+[ServerRpc(RequireOwnership=false)]
+
+    void MoveRPC(){
+        occupied.GetComponent<Rigidbody>().isKinematic = false;  
+
+    MoveObserver();
+     
+
+    }
+
+    [ObserversRpc]
+     void MoveObserver(){
+       
+        occupied.GetComponent<Rigidbody>().AddForce(0.0F, 100.0F, 0.0F);
+
+    }
+    [ObserversRpc]
+    void ClickObserve(GameObject myPiece){
+        occupied=myPiece;
+       myPiece.SetActive(true);
+    }
+
+    void OnMouseEnter() {
+        if (IsTurn())
+        {
+            _highlight.SetActive(true);
+        }
+        
+    }
+
+    private void OnMouseExit()
+    {
+        if (canHighlight)
+        {
+            _highlight.SetActive(false);
+        }
+    
+    }
+
+    public void EnableHighlight()
+    {
+        canHighlight = false;
+        _highlight.SetActive(true);
+    }
+
+    public void DisableHighlight()
+    {
+        canHighlight = true;
+        _highlight.SetActive(false);
+    }
+
+    private int type;
+    
+
+    public void SetType(int type)
+    {
+        this.type = type;
+        GetComponentInChildren<SpriteRenderer>().sprite = sprites[type];
+    }
+    public int GetType()
+    {
+        return this.type;
+    }
+    public GameObject GetOccupied()
+    {
+        return occupied;
+    }
+    public Dictionary<Tile, int> GetTileSpread(int count)
+    {
+        
+        Dictionary<Tile,int> output = new Dictionary<Tile, int>();
+        if (count > 0)
+        {
+            foreach (Tile i in adjacents.Values)
+            {
+                if (i.GetType() != 0 && !output.ContainsKey(i))
+                {
+                    output.Add(i, count-1);
+                    i.GetTileLine(output, count - 1);
+                }
+            }
+        }
+        return output;
+    } 
+    public void GetTileLine(Dictionary<Tile, int> output, int count)
+    {
+
+
+        
+        if (count > 0)
+        {
+            foreach (Tile i in adjacents.Values)
+            {
+                if (!output.ContainsKey(i)&&i.GetType() != 0)
+                {
+                    output.Add(i, count - 1);
+                    i.GetTileLine(output, count - 1);
+                }
+            }
+        }
+    }
+
+}
