@@ -58,14 +58,14 @@ public class Board : NetworkBehaviour
             {
                 float xOffset = ((z % 2) / 2.0f) + x;
 
+                input2.Set(thisVec.x + xOffset, thisVec.y, (zOffset) + thisVec.z);
+
                 //Instansiate the object and Refrence the Tile script.
                 GameObject charObj = Instantiate(_tilePrefab, input2, Quaternion.identity);
                 Debug.Log($"Spawned character {charObj}");
                 Tile spawnedTile = charObj.GetComponent<Tile>();
 
                 Debug.Log($"Spawned tile {spawnedTile}");
-
-                input2.Set(thisVec.x + xOffset, thisVec.y, (zOffset) + thisVec.z);
 
                 BootstrapNetworkManager.SpawnObj(charObj); //Spawn them in.
 

@@ -86,7 +86,7 @@ public class Tile : NetworkBehaviour
         public void  SpawnAPeice(){
         
             Vector3 newPos = PiecePosition();
-            SpawnRPC(gamePiece_w, newPos);
+            SpawnRPC(gamePiece_w, newPos, LocalConnection);
         }
 
         private Vector3 PiecePosition()
