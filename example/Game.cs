@@ -135,7 +135,7 @@ public class Game
                 DropdownWithPlaceholder.value = second;
                 Sample.OnButtonClick();
                 break;
-            case "type" when words.Length > 1 && (rest.StartsWith("digit ") || rest.StartsWith("phone ")):
+            case "type" when (rest.StartsWith("digit ") || rest.StartsWith("phone ")):
                 TMP_InputValidator validator = rest.StartsWith("digit") ? new TMP_DigitValidator() : new TMP_PhoneNumberValidator();
                 string text = "";
                 int pos = 0;
@@ -158,6 +158,24 @@ public class Game
         return obj == null ? null : obj.GetComponent<Tile>();
     }
 
+    // The tiles whose highlight is on, as "x z, x z".
+    public string Lit()
+    {
+        List<string> lit = new List<string>();
+        for (int z = 0; z < 8; z++)
+        {
+            for (int x = 0; x < 8; x++)
+            {
+                Tile tile = Tile(x, z);
+                if (tile != null && tile._highlight.activeSelf)
+                {
+                    lit.Add($"{x} {z}");
+                }
+            }
+        }
+        return string.Join(", ", lit);
+    }
+
     public string Screen()
     {
         StringBuilder screen = new StringBuilder();
@@ -166,28 +184,20 @@ public class Game
             string camera = Cam1.activeSelf ? "cam1" : Cam2.activeSelf ? "cam2" : "none";
             screen.AppendLine($"state: {StateText.text}");
             screen.AppendLine($"seat {MainMenuManager.GetLobbyCount()}, camera {camera}, end-turn highlight {(TurnHighlight.activeSelf ? "on" : "off")}");
-            List<string> lit = new List<string>();
             for (int z = 0; z < 8; z++)
             {
                 for (int x = 0; x < 8; x++)
                 {
                     Tile tile = Tile(x, z);
-                    if (tile == null)
-                    {
-                        continue;
-                    }
-                    if (tile._highlight.activeSelf)
-                    {
-                        lit.Add($"{x} {z}");
-                    }
-                    GameObject piece = tile.GetOccupied();
+                    GameObject piece = tile == null ? null : tile.GetOccupied();
                     if (piece != null)
                     {
                         screen.AppendLine($"piece '{piece.name}' on {tile.name} at {piece.transform.position}, movement {piece.GetComponent<GamePiece>().GetMovement()}, last force {piece.GetComponent<Rigidbody>().force}");
                     }
                 }
             }
-            screen.AppendLine($"lit tiles: {(lit.Count == 0 ? "none" : string.Join(", ", lit))}");
+            string lit = Lit();
+            screen.AppendLine($"lit tiles: {(lit == "" ? "none" : lit)}");
         }
         else
         {

@@ -86,10 +86,7 @@ namespace FishNet.Object.Synchronizing
     {
         public SyncTypeSettings(float sendRate)
         {
-            SendRate = sendRate;
         }
-
-        public float SendRate { get; }
     }
 
     public class SyncVar<T>

@@ -32,22 +32,6 @@ public class GameTests
         return piece;
     }
 
-    private static string Lit(Game game)
-    {
-        List<string> lit = new List<string>();
-        for (int z = 0; z < 8; z++)
-        {
-            for (int x = 0; x < 8; x++)
-            {
-                if (game.Tile(x, z)._highlight.activeSelf)
-                {
-                    lit.Add($"{x} {z}");
-                }
-            }
-        }
-        return string.Join(", ", lit);
-    }
-
     private static char Type(TMP_InputValidator validator, string typed, out string text)
     {
         text = "";
@@ -130,11 +114,11 @@ public class GameTests
     {
         Game game = Hosted();
         game.Do("enter Tile 3 2");
-        Assert.Equal("3 2", Lit(game));
+        Assert.Equal("3 2", game.Lit());
         game.Do("exit Tile 3 2");
         game.Do("click TurnButton");
         game.Do("enter Tile 3 2");
-        Assert.Equal("", Lit(game));
+        Assert.Equal("", game.Lit());
     }
 
     [Fact]
@@ -156,9 +140,9 @@ public class GameTests
         Game game = Hosted();
         Spawn(game, 3, 2, 1);
         game.Do("click Tile 3 2");
-        Assert.Equal("2 1, 3 3", Lit(game)); //its other neighbours are type 0
+        Assert.Equal("2 1, 3 3", game.Lit()); //its other neighbours are type 0
         game.Do("click Tile 3 2");
-        Assert.Equal("", Lit(game));
+        Assert.Equal("", game.Lit());
     }
 
     [Fact]
@@ -171,7 +155,7 @@ public class GameTests
         Assert.Same(piece, Piece(game, 3, 3));
         Assert.Null(Piece(game, 3, 2));
         Assert.Equal(game.Tile(3, 3).transform.position + new Vector3(1, 1, 0.25f), piece.transform.position);
-        Assert.Equal("", Lit(game));
+        Assert.Equal("", game.Lit());
     }
 
     [Fact]
@@ -187,7 +171,7 @@ public class GameTests
         game.Do("click Tile 3 2");
         game.Do("click Tile 2 1");
         Assert.Null(Piece(game, 2, 1));
-        Assert.Equal("2 1, 3 3", Lit(game));
+        Assert.Equal("2 1, 3 3", game.Lit());
     }
 
     [Fact]
@@ -205,12 +189,12 @@ public class GameTests
         Assert.True((Vector3.Normalize(force) - Vector3.Normalize(target.transform.position - from)).magnitude < 1e-4f);
         attacker.transform.position = target.transform.position; //where the push would carry it
         game.Do("click Tile 3 2");
-        Assert.Equal("2 1, 3 3", Lit(game));
+        Assert.Equal("2 1, 3 3", game.Lit());
         game.Do("wait 3");
         Assert.Equal("Player 1 turn", game.StateText.text);
         Assert.Equal(from, attacker.transform.position);
         game.Do("click Tile 3 2");
-        Assert.Equal("", Lit(game));
+        Assert.Equal("", game.Lit());
     }
 
     [Fact]
