@@ -36,10 +36,10 @@ public class GameManager : NetworkBehaviour
     private Tile _focused;
     private Dictionary<Tile, int> _reachableTiles; 
 
-    private Dictionary<GamePiece, int> _PlayerMvmt;
+    private Dictionary<GamePiece, int> _PlayerMvmt = new Dictionary<GamePiece, int>();
 
-    private List<GamePiece> ToRestor;
-    private int _spawnsLeft = 2;
+    private List<GamePiece> ToRestor = new List<GamePiece>();
+    private readonly SyncVar<int> _spawnsLeft = new(2);
     private GameState _previousPlayerTurn = GameState.None;
     private bool host;
     void DoDelayAction(float delayTime)
@@ -50,7 +50,7 @@ public class GameManager : NetworkBehaviour
     IEnumerator DelayAction(float delayTime)
     {
         yield return new WaitForSeconds(delayTime);
-        ChangeState(_previousPlayerTurn);
+        _gameState.Value = _previousPlayerTurn;
     }
     private void Awake()
     {
@@ -83,7 +83,7 @@ public class GameManager : NetworkBehaviour
 
     [ServerRpc(RequireOwnership = false)]
     void PlayerSpawnServer(){
-        _spawnsLeft--;
+        _spawnsLeft.Value--;
     }
 
     public static void EndTurn(){
@@ -147,8 +147,8 @@ public class GameManager : NetworkBehaviour
             }
             else{
                 Debug.Log("spawns");
-                Debug.Log("Spawns Left: " + instance._spawnsLeft);
-                if(instance._spawnsLeft > 0){
+                Debug.Log("Spawns Left: " + instance._spawnsLeft.Value);
+                if(instance._spawnsLeft.Value > 0){
                     clickedTile.SpawnAPeice();
                     PlayerSpawned();
                 }
@@ -244,7 +244,6 @@ public class GameManager : NetworkBehaviour
     {
         GameState oldState = _gameState.Value;
         _gameState.Value = newState;
-        _PlayerMvmt = new Dictionary<GamePiece, int>();
 
         switch (newState)
         {
@@ -273,13 +272,15 @@ public class GameManager : NetworkBehaviour
 
     void StartPlayer1Turn()
     {
-        _spawnsLeft = spawnsPerTurn;
+        _spawnsLeft.Value = spawnsPerTurn;
+        _PlayerMvmt = new Dictionary<GamePiece, int>();
         _previousPlayerTurn = GameState.Player1Turn;
     }
 
     void StartPlayer2Turn()
     {
-        _spawnsLeft = spawnsPerTurn;
+        _spawnsLeft.Value = spawnsPerTurn;
+        _PlayerMvmt = new Dictionary<GamePiece, int>();
         _previousPlayerTurn = GameState.Player2Turn;
     }
     void StartRoundEnd()
@@ -297,7 +298,10 @@ public class GameManager : NetworkBehaviour
 
     void StartRoundWait(GameState old)
     {
-        _previousPlayerTurn = old;
+        if (old != GameState.GameWaiting)
+        {
+            _previousPlayerTurn = old;
+        }
     }
     #endregion
 
@@ -347,6 +351,7 @@ public class GameManager : NetworkBehaviour
                 Debug.Log("Restoring " + game.name);
                 MoveRPC(game, game.GetOriginPosition(), game.GetOriginRotation());
             }
+            ToRestor.Clear();
             StopAllCoroutines();
 
         }

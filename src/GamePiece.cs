@@ -31,7 +31,7 @@ public class GamePiece : NetworkBehaviour
         if (collisionInfo.relativeVelocity.magnitude > 5 && collisionInfo.gameObject.TryGetComponent(out _collided) && GameManager.IsMyTurn(MainMenuManager.GetLobbyCount()))
         {
             _originPos = _collided.GetOriginPosition();
-            _collided.transform.rotation.Set(180, 0, 0, 0);
+            _collided.transform.rotation = Quaternion.Euler(180, 0, 0);
         }
     }
 

@@ -184,9 +184,9 @@ public class Tile : NetworkBehaviour
         {
             foreach (Tile i in adjacents.Values)
             {
-                if (i.GetType() != 0 && !output.ContainsKey(i))
+                if (i.GetType() != 0 && (!output.ContainsKey(i) || output[i] < count - 1))
                 {
-                    output.Add(i, count-1);
+                    output[i] = count - 1;
                     i.GetTileLine(output, count - 1);
                 }
             }
@@ -202,9 +202,9 @@ public class Tile : NetworkBehaviour
         {
             foreach (Tile i in adjacents.Values)
             {
-                if (!output.ContainsKey(i)&&i.GetType() != 0)
+                if ((!output.ContainsKey(i) || output[i] < count - 1)&&i.GetType() != 0)
                 {
-                    output.Add(i, count - 1);
+                    output[i] = count - 1;
                     i.GetTileLine(output, count - 1);
                 }
             }

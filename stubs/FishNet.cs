@@ -97,6 +97,11 @@ namespace FishNet.Object.Synchronizing
         {
         }
 
+        public SyncVar(T initialValue)
+        {
+            value = initialValue;
+        }
+
         public delegate void OnChanged(T prev, T next, bool asServer);
 
         public event OnChanged OnChange;

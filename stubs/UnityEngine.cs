@@ -403,6 +403,10 @@ namespace UnityEngine
             return new Quaternion(v.x, v.y, v.z, (float)Math.Cos(half));
         }
 
+        // Turns about z, then x, then y, in degrees.
+        public static Quaternion Euler(float x, float y, float z) =>
+            AngleAxis(y, new Vector3(0, 1, 0)) * AngleAxis(x, new Vector3(1, 0, 0)) * AngleAxis(z, new Vector3(0, 0, 1));
+
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
             a.w * b.y + a.y * b.w + a.z * b.x - a.x * b.z,

@@ -143,6 +143,9 @@ public class GameTests
         Assert.Equal("2 1, 3 3", game.Lit()); //its other neighbours are type 0
         game.Do("click Tile 3 2");
         Assert.Equal("", game.Lit());
+        Spawn(game, 3, 0, 2);
+        game.Do("click Tile 3 0");
+        Assert.Equal("2 0, 3 0, 4 0, 5 0, 1 1, 2 1, 3 2", game.Lit()); //2 1 is met first the long way, by 2 0, and 3 2 lies one step past it
     }
 
     [Fact]
@@ -178,23 +181,31 @@ public class GameTests
     public void AttackPushesTowardTheTargetWaitsAndPutsBothPiecesBack()
     {
         Game game = Hosted();
-        GamePiece attacker = Spawn(game, 3, 2, 1);
+        GamePiece attacker = Spawn(game, 3, 2, 2);
         GamePiece target = Spawn(game, 2, 1, 1);
-        Vector3 from = attacker.transform.position;
         game.Do("click Tile 3 2");
+        game.Do("click Tile 3 3");
+        game.Do("click Tile 3 3");
+        string lit = game.Lit(); //one move left
+        Vector3 from = attacker.transform.position;
         game.Do("click Tile 2 1");
         Assert.Equal("ATTACKING!", game.StateText.text);
         Vector3 force = attacker.GetComponent<Rigidbody>().force;
         Assert.InRange(force.magnitude, 10, 1000);
         Assert.True((Vector3.Normalize(force) - Vector3.Normalize(target.transform.position - from)).magnitude < 1e-4f);
+        GameManager.TileAction(game.Tile(2, 1)); //a second click sent before the waiting state reached its client
         attacker.transform.position = target.transform.position; //where the push would carry it
-        game.Do("click Tile 3 2");
-        Assert.Equal("2 1, 3 3", game.Lit());
+        game.Do("click Tile 3 3");
+        Assert.Equal(lit, game.Lit());
         game.Do("wait 3");
         Assert.Equal("Player 1 turn", game.StateText.text);
         Assert.Equal(from, attacker.transform.position);
-        game.Do("click Tile 3 2");
+        game.Do("click Tile 3 3");
         Assert.Equal("", game.Lit());
+        game.Do("click Tile 4 2");
+        Assert.Null(Piece(game, 4, 2)); //the attack gave no fresh spawns
+        game.Do("click Tile 3 3");
+        Assert.Equal(lit, game.Lit());
     }
 
     [Fact]
@@ -246,5 +257,6 @@ public class GameTests
         game.Do("click TurnButton");
         piece.gameObject.SendMessage("OnCollisionEnter", new Collision(other.gameObject, new Vector3(0, 6, 0)));
         Assert.Equal(other.GetOriginPosition(), piece.GetOriginPosition());
+        Assert.True((other.transform.rotation * Vector3.up + Vector3.up).magnitude < 1e-4f); //knocked over
     }
 }
