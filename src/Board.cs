@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using FishNet;
 using FishNet.Object;
-using FishNet.Connection;
 
 public class Board : NetworkBehaviour
 {

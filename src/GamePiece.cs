@@ -1,8 +1,6 @@
-using System.Security.Principal;
 using FishNet.Object;
 using GameKit.Dependencies.Utilities;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 
 public class GamePiece : NetworkBehaviour

@@ -1,17 +1,8 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Net.NetworkInformation;
-using TMPro;
 using UnityEngine;
 using FishNet.Object;
 using FishNet.Managing;
 using FishNet.Connection;
-using FishNet.Transporting;
-using FishNet.Component;
-using FishNet.Component.ColliderRollback;
-using UnityEngine.UIElements;
-using UnityEngine.SceneManagement;
-using Unity.VisualScripting;
 
 public class Tile : NetworkBehaviour
 {

@@ -121,39 +121,3 @@ namespace FishNet.Object.Synchronizing
         }
     }
 }
-
-// Imported by the game's files; nothing in them is used.
-namespace FishNet.CodeGenerating
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace FishNet.Managing.Scened
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace FishNet.Transporting
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace FishNet.Component
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace FishNet.Component.ColliderRollback
-{
-    internal class Unused
-    {
-    }
-}

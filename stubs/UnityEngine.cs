@@ -423,25 +423,3 @@ namespace UnityEngine
         private static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     }
 }
-
-// Imported by the game's files; nothing in them is used.
-namespace UnityEngine.UIElements
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace UnityEngine.SceneManagement
-{
-    internal class Unused
-    {
-    }
-}
-
-namespace UnityEngine.Rendering
-{
-    internal class Unused
-    {
-    }
-}
