@@ -42,8 +42,8 @@ public class Board : NetworkBehaviour
     {
         Debug.Log("Server Check");
 
-        Vector3 thisVec = transform.position + input;
-        Vector3 input2 = input;
+        Vector3 origin = transform.position + input;
+        Vector3 tilePosition = input;
         List<Tile> lastRow = new List<Tile>(); //Need to link each tile to the one before it in a row, and the ones either side of it on the row before
                                                //These variables store the last row created, and the current row being made
 
@@ -57,21 +57,21 @@ public class Board : NetworkBehaviour
             {
                 float xOffset = ((z % 2) / 2.0f) + x;
 
-                input2.Set(thisVec.x + xOffset, thisVec.y, (zOffset) + thisVec.z);
+                tilePosition.Set(origin.x + xOffset, origin.y, (zOffset) + origin.z);
 
                 //Instansiate the object and Refrence the Tile script.
-                GameObject charObj = Instantiate(_tilePrefab, input2, Quaternion.identity);
-                Debug.Log($"Spawned character {charObj}");
-                Tile spawnedTile = charObj.GetComponent<Tile>();
+                GameObject tileObj = Instantiate(_tilePrefab, tilePosition, Quaternion.identity);
+                Debug.Log($"Spawned character {tileObj}");
+                Tile spawnedTile = tileObj.GetComponent<Tile>();
 
                 Debug.Log($"Spawned tile {spawnedTile}");
 
-                BootstrapNetworkManager.SpawnObj(charObj); //Spawn them in.
+                BootstrapNetworkManager.SpawnObj(tileObj); //Spawn them in.
 
-                ClientStoreTile(spawnedTile,x,z, input2, lastRow, thisRow);
+                ClientStoreTile(spawnedTile,x,z, tilePosition, lastRow, thisRow);
 
                 spawnedTile.name = $"Tile {x} {z}"; //To make keeping track of the stuff easier
-                Debug.Log("Spawned tile name " + spawnedTile.name + " on " + charObj.name);
+                Debug.Log("Spawned tile name " + spawnedTile.name + " on " + tileObj.name);
 
                 thisRow.Add(spawnedTile);
             }
@@ -82,13 +82,13 @@ public class Board : NetworkBehaviour
 
     }
 
-    void ClientStoreTile(Tile spawnedTile, int x, int z, Vector3 input2, List<Tile> lastRow, List<Tile> thisRow){
+    void ClientStoreTile(Tile spawnedTile, int x, int z, Vector3 tilePosition, List<Tile> lastRow, List<Tile> thisRow){
 
         Debug.Log("OBSERVER CHECK");
 
-        Vector3 thisVec = transform.position + input;
+        Vector3 origin = transform.position + input;
 
-        spawnedTile.transform.RotateAround(thisVec, Vector3.up, Roatation);
+        spawnedTile.transform.RotateAround(origin, Vector3.up, Roatation);
 
         spawnedTile.name = $"Tile {x} {z}"; //To make keeping track of the stuff easier
         spawnedTile.gameObject.name = $"Tile {x} {z}";

@@ -32,9 +32,9 @@ public class GameManager : NetworkBehaviour
     private Tile _focused;
     private Dictionary<Tile, int> _reachableTiles; 
 
-    private Dictionary<GamePiece, int> _PlayerMvmt = new Dictionary<GamePiece, int>();
+    private Dictionary<GamePiece, int> _movesLeft = new Dictionary<GamePiece, int>();
 
-    private List<GamePiece> ToRestor = new List<GamePiece>();
+    private List<GamePiece> _toRestore = new List<GamePiece>();
     private readonly SyncVar<int> _spawnsLeft = new(2);
     private GameState _previousPlayerTurn = GameState.None;
     private bool host;
@@ -69,8 +69,8 @@ public class GameManager : NetworkBehaviour
         }
     }
 
-    public static void PlayerMoved(GamePiece gamer, int mvmtLeft){
-        instance.PlayerMovedServer(gamer, mvmtLeft);
+    public static void PlayerMoved(GamePiece piece, int movesLeft){
+        instance.PlayerMovedServer(piece, movesLeft);
     }
 
     public static void PlayerSpawned(){
@@ -92,8 +92,8 @@ public class GameManager : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    private void PlayerMovedServer(GamePiece gamer, int mvmtLeft){
-        _PlayerMvmt[gamer] = mvmtLeft;
+    private void PlayerMovedServer(GamePiece piece, int movesLeft){
+        _movesLeft[piece] = movesLeft;
     }
 
     void UnfocusTiles(){
@@ -124,15 +124,15 @@ public class GameManager : NetworkBehaviour
                 Debug.Log("Setup!");
                 instance._selected = occupied;
                 instance._focused = clickedTile; 
-                GamePiece gamer = occupied.GetComponent<GamePiece>();
-                if(!instance._PlayerMvmt.ContainsKey(gamer)){
+                GamePiece piece = occupied.GetComponent<GamePiece>();
+                if(!instance._movesLeft.ContainsKey(piece)){
                     Debug.Log("here");
-                    instance._PlayerMvmt[gamer] = gamer.GetMovement();
-                    PlayerMoved(gamer, gamer.GetMovement());
+                    instance._movesLeft[piece] = piece.GetMovement();
+                    PlayerMoved(piece, piece.GetMovement());
                 }
-                Debug.Log(instance._PlayerMvmt.ToCommaSeparatedString());
+                Debug.Log(instance._movesLeft.ToCommaSeparatedString());
 
-                Dictionary<Tile, int> moveableTiles = clickedTile.GetTileSpread(instance._PlayerMvmt[gamer]);
+                Dictionary<Tile, int> moveableTiles = clickedTile.GetTileSpread(instance._movesLeft[piece]);
 
 
                 foreach (Tile tile in moveableTiles.Keys)
@@ -145,7 +145,7 @@ public class GameManager : NetworkBehaviour
                 Debug.Log("spawns");
                 Debug.Log("Spawns Left: " + instance._spawnsLeft.Value);
                 if(instance._spawnsLeft.Value > 0){
-                    clickedTile.SpawnAPeice();
+                    clickedTile.SpawnAPiece();
                     PlayerSpawned();
                 }
             }
@@ -157,23 +157,23 @@ public class GameManager : NetworkBehaviour
             if (instance._reachableTiles.ContainsKey(clickedTile))
             {
 
-                GamePiece gamer = instance._selected.GetComponent<GamePiece>();
+                GamePiece piece = instance._selected.GetComponent<GamePiece>();
 
                 instance.MoveRPC(instance._selected, clickedTile.transform, instance._focused, clickedTile);
 
-                PlayerMoved(gamer, instance._reachableTiles[clickedTile]);
+                PlayerMoved(piece, instance._reachableTiles[clickedTile]);
 
                 instance.UnfocusTiles();
             }
         } 
         else{
-            GamePiece enemyGamer = occupied.GetComponent<GamePiece>();
-            GamePiece playerGamer = instance._selected.GetComponent<GamePiece>();
+            GamePiece enemyPiece = occupied.GetComponent<GamePiece>();
+            GamePiece playerPiece = instance._selected.GetComponent<GamePiece>();
             
-            instance.ToRestor = new List<GamePiece>(){playerGamer, enemyGamer};
+            instance._toRestore = new List<GamePiece>(){playerPiece, enemyPiece};
 
-            enemyGamer.SaveOrigin();
-            playerGamer.SaveOrigin();
+            enemyPiece.SaveOrigin();
+            playerPiece.SaveOrigin();
 
             instance.BattleServer(instance._selected, occupied);
         }
@@ -269,14 +269,14 @@ public class GameManager : NetworkBehaviour
     void StartPlayer1Turn()
     {
         _spawnsLeft.Value = spawnsPerTurn;
-        _PlayerMvmt = new Dictionary<GamePiece, int>();
+        _movesLeft = new Dictionary<GamePiece, int>();
         _previousPlayerTurn = GameState.Player1Turn;
     }
 
     void StartPlayer2Turn()
     {
         _spawnsLeft.Value = spawnsPerTurn;
-        _PlayerMvmt = new Dictionary<GamePiece, int>();
+        _movesLeft = new Dictionary<GamePiece, int>();
         _previousPlayerTurn = GameState.Player2Turn;
     }
     void StartRoundEnd()
@@ -342,12 +342,12 @@ public class GameManager : NetworkBehaviour
 
         if(oldState == GameState.GameWaiting)
         {
-            foreach(GamePiece game in ToRestor)
+            foreach(GamePiece piece in _toRestore)
             {
-                Debug.Log("Restoring " + game.name);
-                MoveRPC(game, game.GetOriginPosition(), game.GetOriginRotation());
+                Debug.Log("Restoring " + piece.name);
+                MoveRPC(piece, piece.GetOriginPosition(), piece.GetOriginRotation());
             }
-            ToRestor.Clear();
+            _toRestore.Clear();
             StopAllCoroutines();
 
         }

@@ -74,7 +74,7 @@ public class Tile : NetworkBehaviour
         GameManager.TileAction(this);
     }
        
-        public void  SpawnAPeice(){
+        public void  SpawnAPiece(){
         
             Vector3 newPos = PiecePosition();
             SpawnRPC(gamePiece_w, newPos, LocalConnection);
@@ -86,17 +86,17 @@ public class Tile : NetworkBehaviour
         }
 
          [ServerRpc(RequireOwnership=false)]
-        private void SpawnRPC(GameObject myOB, Vector3 myV, NetworkConnection conn = null)
+        private void SpawnRPC(GameObject piecePrefab, Vector3 position, NetworkConnection conn = null)
     {   //called from clients manges from server
         Debug.Log($"COnnection: {conn.ClientId}");
         // the piece and its place on this tile are taken from the server's own copy of the tile
-        GameObject spawObject = Instantiate(gamePiece_w, PiecePosition(), Quaternion.identity);
-        spawObject.name="Pawn 1"+Time.timeAsDouble.ToString();
-        spawObject.GetComponent<GamePiece>().RandomizeMovement(1f,10f);
+        GameObject spawnedPiece = Instantiate(gamePiece_w, PiecePosition(), Quaternion.identity);
+        spawnedPiece.name="Pawn 1"+Time.timeAsDouble.ToString();
+        spawnedPiece.GetComponent<GamePiece>().RandomizeMovement(1f,10f);
 
-        occupied = spawObject;
-        ServerManager.Spawn(spawObject); //tell clients ive spawned
-        ClickObserve(spawObject);
+        occupied = spawnedPiece;
+        ServerManager.Spawn(spawnedPiece); //tell clients ive spawned
+        ClickObserve(spawnedPiece);
     
     }
 
@@ -173,12 +173,12 @@ public class Tile : NetworkBehaviour
         Dictionary<Tile,int> output = new Dictionary<Tile, int>();
         if (count > 0)
         {
-            foreach (Tile i in adjacents.Values)
+            foreach (Tile adjacent in adjacents.Values)
             {
-                if (i.GetType() != 0 && (!output.ContainsKey(i) || output[i] < count - 1))
+                if (adjacent.GetType() != 0 && (!output.ContainsKey(adjacent) || output[adjacent] < count - 1))
                 {
-                    output[i] = count - 1;
-                    i.GetTileLine(output, count - 1);
+                    output[adjacent] = count - 1;
+                    adjacent.GetTileLine(output, count - 1);
                 }
             }
         }
@@ -191,12 +191,12 @@ public class Tile : NetworkBehaviour
         
         if (count > 0)
         {
-            foreach (Tile i in adjacents.Values)
+            foreach (Tile adjacent in adjacents.Values)
             {
-                if ((!output.ContainsKey(i) || output[i] < count - 1)&&i.GetType() != 0)
+                if ((!output.ContainsKey(adjacent) || output[adjacent] < count - 1)&&adjacent.GetType() != 0)
                 {
-                    output[i] = count - 1;
-                    i.GetTileLine(output, count - 1);
+                    output[adjacent] = count - 1;
+                    adjacent.GetTileLine(output, count - 1);
                 }
             }
         }
