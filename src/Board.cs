@@ -49,7 +49,7 @@ public class Board : NetworkBehaviour
 
         for (int z = 0; z < 8; z++)
         {
-            float zOffset = (0.875f) * z;
+            float zOffset = 0.875f * z;
 
             List<Tile> thisRow = new List<Tile>();
 
@@ -57,7 +57,7 @@ public class Board : NetworkBehaviour
             {
                 float xOffset = ((z % 2) / 2.0f) + x;
 
-                tilePosition.Set(origin.x + xOffset, origin.y, (zOffset) + origin.z);
+                tilePosition.Set(origin.x + xOffset, origin.y, zOffset + origin.z);
 
                 //Instansiate the object and Refrence the Tile script.
                 GameObject tileObj = Instantiate(_tilePrefab, tilePosition, Quaternion.identity);

@@ -223,7 +223,7 @@ public class GameManager : NetworkBehaviour
     [ObserversRpc]
     private void BattleObserver(GameObject attacker, GameObject toAttack, float force){
         Rigidbody toHit = attacker.GetComponent<Rigidbody>();
-        Vector3 direction = (Vector3.Normalize(toAttack.transform.position - attacker.transform.position)) * force;
+        Vector3 direction = Vector3.Normalize(toAttack.transform.position - attacker.transform.position) * force;
 
         Debug.Log(direction);
         Debug.DrawRay(attacker.transform.position, direction, Color.green, 4, false);
